@@ -99,6 +99,7 @@ __attribute__((constructor)) static void eraseFlash(void)
     memset(flash, 0xff, FLASH_SIZE);
 }
 
+/* A negative address gives a reply code with no address. */
 static void reply(uint8_t code, int address, const uint8_t *data, int length)
 {
     uint8_t cmd[3] = { code, (uint8_t)(address >> 8), (uint8_t)address };
