@@ -72,13 +72,13 @@ namespace CSHIDUsb
         public void ToBuffer(ref byte[] buffer,int id)
         {
             int start = 256 * 3 + id * 384;
-            // The name must fit in 30 ASCII bytes so it ends before the count at start+31.
-            buffer[start] = (byte)name.Length;
+            // A name longer than 30 ASCII bytes is cut to 30, so it ends before the count at start+31.
+            buffer[start] = (byte)Math.Min(name.Length, 30);
             int crcPos, size;
             if (name.Length > 0)
             {
                 byte[] nameBuffer = Encoding.ASCII.GetBytes(name);
-                Array.Copy(nameBuffer, 0, buffer, start + 1, nameBuffer.Length);
+                Array.Copy(nameBuffer, 0, buffer, start + 1, Math.Min(nameBuffer.Length, 30));
             }
             crcPos = start + 31;
             buffer[crcPos++] = (byte)contexts.Count;

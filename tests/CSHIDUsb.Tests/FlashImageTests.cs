@@ -149,6 +149,19 @@ public class FlashImageTests
     }
 
     [Fact]
+    public void MacroNameIsCutTo30BytesBeforeTheCount()
+    {
+        DeviceFlashMap map = Parsed(Erased());
+        map.keyFunMap[1].type = 6;
+        map.keyFunMap[1].keyMacro.name = new string('m', 40);
+        map.keyFunMap[1].keyMacro.contexts.Add(Step(KEY_STATE.KeyDown, KEY_TYPE.Normal_Key, 0x06));
+
+        KeyMacro macro = Parsed(map.ToBuffer()).keyFunMap[1].keyMacro;
+        Assert.Equal(new string('m', 30), macro.name);
+        Assert.Single(macro.contexts);
+    }
+
+    [Fact]
     public void ToBufferKeepsBytes82To95OfTheLastImageAndLeavesGapsErased()
     {
         byte[] image = Erased();
