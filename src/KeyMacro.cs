@@ -73,12 +73,12 @@ namespace CSHIDUsb
         {
             int start = 256 * 3 + id * 384;
             // A name longer than 30 ASCII bytes is cut to 30, so it ends before the count at start+31.
-            buffer[start] = (byte)Math.Min(name.Length, 30);
+            buffer[start] = (byte)Math.Min(name.Length, ProtocolDataParser.MAX_MACRO_NAME_LENGTH);
             int crcPos, size;
             if (name.Length > 0)
             {
                 byte[] nameBuffer = Encoding.ASCII.GetBytes(name);
-                Array.Copy(nameBuffer, 0, buffer, start + 1, Math.Min(nameBuffer.Length, 30));
+                Array.Copy(nameBuffer, 0, buffer, start + 1, Math.Min(nameBuffer.Length, ProtocolDataParser.MAX_MACRO_NAME_LENGTH));
             }
             crcPos = start + 31;
             buffer[crcPos++] = (byte)contexts.Count;

@@ -111,7 +111,7 @@ public class DeviceTests
         for (int i = 0; i < starts.Length; i++)
         {
             byte[] expected = FlashImageTests.Erased(DeviceFlashMap.USB_PACKET_DATA_SIZE);
-            Array.Copy(image, starts[i], expected, 0, Math.Min(10, image.Length - starts[i]));
+            Array.Copy(image, starts[i], expected, 0, Math.Min(DeviceFlashMap.USB_PACKET_DATA_SIZE, image.Length - starts[i]));
             Assert.Equal(expected, packets[i]);
         }
         Assert.Equal(new byte[] { 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff }, packets[^1][3..]);
