@@ -82,8 +82,7 @@ namespace CSHIDUsb
                     }
                     else
                     {
-                        byte len = (byte)(buffer.Length - i);
-                        Array.Copy(buffer, i, packet, 0, len);
+                        Array.Copy(buffer, i, packet, 0, buffer.Length - i);
                     }
                     list.Add(packet);
                     // Together with the loop's i++, this moves past the 10 bytes just packed.

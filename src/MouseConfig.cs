@@ -253,7 +253,7 @@ namespace CSHIDUsb
             buffer[start + 12] = (byte)(sensorSleepTime / 10);
             buffer[start + 13] = DeviceFlashMap.GetArrayCrc(buffer, start + 12, start + 13);
             // This setting is a raw byte, written back unchanged.
-            buffer[start + 14] = (byte)(sensorPowerSavingModeEnable);
+            buffer[start + 14] = sensorPowerSavingModeEnable;
             buffer[start + 15] = DeviceFlashMap.GetArrayCrc(buffer, start + 14, start + 15);
 
         }
